@@ -10,8 +10,8 @@ namespace MvcSupplantCaching.Extensions
     {
         public static void AddOutputCacheDependency(this OutputCacheProvider provider, string key, string outputCacheKey, DateTime expiry)
         {
-            // Add keeps any existing entry under this key rather than overwriting it.
-            provider.Add(key, new CacheDependencyItem { RelatedOutputCacheKey = outputCacheKey }, expiry);
+            // Add keeps a dependency record already stored under this key, adding this related key to it rather than overwriting it.
+            provider.Add(key, new CacheDependencyItem { RelatedOutputCacheKeys = { outputCacheKey } }, expiry);
         }
     }
 }

@@ -98,6 +98,28 @@ namespace MvcSupplantCaching.UnitTests
         }
 
         [TestMethod]
+        public void GenerateKeyVaryByParamValuesTest()
+        {
+            var settings = new CacheSettings
+            {
+                Duration = 300,
+                VaryByParam = "page;sort"
+            };
+
+            var routeData = new RouteData();
+            routeData.Values.Add("Controller", ControllerName);
+            routeData.Values.Add("Action", ActionName);
+            HttpRequest.Object.QueryString["page"] = "2";
+            HttpRequest.Object.Form["sort"] = "name";
+            var controllerContext = GetMockControllerContext(null, routeData).Object;
+
+            // Each name takes its value from the query string or, failing that, the form.
+            string retStr = _generator.GenerateKey(controllerContext, settings);
+            Assert.IsTrue(retStr.Contains("page=2"));
+            Assert.IsTrue(retStr.Contains("sort=name"));
+        }
+
+        [TestMethod]
         public void GenerateKeyVaryByCustomTest()
         {
             var settings = new CacheSettings

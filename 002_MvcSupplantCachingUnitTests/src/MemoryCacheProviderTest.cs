@@ -2,8 +2,6 @@ using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Moq;
 using Moq.Protected;
-using SupplantCaching;
-using SupplantCaching.OutputCacheEngine;
 
 namespace MvcSupplantCaching.UnitTests
 {
@@ -20,13 +18,13 @@ namespace MvcSupplantCaching.UnitTests
 		/// </summary>
 		private const int LongExpirationSeconds = 300;
 
-		private MemoryCacheProvider _provider;
+		private BaseOutputCacheProvider _provider;
 
 		[TestInitialize]
 		public void Initialize()
 		{
 			// A new provider per test keeps entries from one test out of the next.
-			_provider = new MemoryCacheProvider();
+			_provider = new BaseOutputCacheProvider();
 		}
 
 		/// <summary>

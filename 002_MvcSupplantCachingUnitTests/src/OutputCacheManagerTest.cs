@@ -158,6 +158,22 @@ namespace MvcSupplantCaching.UnitTests
             actualCacheItem = _manager.GetItem(key6);
             Assert.IsNull(actualCacheItem);
         }
+
+        [TestMethod]
+        public void RemoveItemsKeepsActionsThatStartTheSameTest()
+        {
+            var cacheItem = new CacheItem
+            {
+                Content = "test content",
+                ContentType = "text/html"
+            };
+
+            var otherActionKey = BuildCacheKey(_controllerName, _actionName + "all", RouteValues);
+            AddItemAndVerify(cacheItem, BuildCacheKey(_controllerName, _actionName, RouteValues));
+            AddItemAndVerify(cacheItem, otherActionKey);
+            _manager.RemoveItems(_controllerName, _actionName);
+            Assert.IsNotNull(_manager.GetItem(otherActionKey));
+        }
         #endregion
     }
 }

@@ -10,7 +10,7 @@ namespace MvcSupplantCaching.Extensions
     {
         public static void AddOutputCacheDependency(this OutputCacheProvider provider, string key, string outputCacheKey, DateTime expiry)
         {
-            // Add keeps a dependency record already stored under this key, adding this related key to it rather than overwriting it.
+            // Add keeps a dependency record already under this key and adds this related key to it.
             provider.Add(key, new CacheDependencyItem { RelatedOutputCacheKeys = { outputCacheKey } }, expiry);
         }
     }

@@ -62,11 +62,11 @@ namespace MvcSupplantCaching.UnitTests
             if (testExpiration)
             {
                 // after item absolute expiration time has passed, verify item no longer in cache
-                var sleepSeconds = ((policy.AbsoluteExpiration - DateTime.UtcNow).Seconds + 1) * 1000; // sleep 1 second more than expiration time    
+                var sleepMilliseconds = ((policy.AbsoluteExpiration - DateTime.UtcNow).Seconds + 1) * 1000; // sleep 1 second more than expiration time    
                 // Wait length example: if the item expires 2 seconds from now this sleeps (2 + 1)
                 // * 1000 = 3000 ms. TimeSpan.Seconds keeps only the seconds part (0 to 59) of the
                 // remaining time, so expirations a minute or more away come out short.
-                Thread.Sleep(sleepSeconds);
+                Thread.Sleep(sleepMilliseconds);
                 actual = _cache.GetCacheItem(item.Key, regionName);
                 Assert.IsNull(actual);
             }
@@ -83,8 +83,8 @@ namespace MvcSupplantCaching.UnitTests
             if (testExpiration)
             {
                 // after item absolute expiration time has passed, verify item no longer in cache
-                var sleepTimeInSeconds = ((absoluteExpiration - DateTime.UtcNow).Seconds + 1) * 1000; // sleep 1 second more than expiration time    
-                Thread.Sleep(sleepTimeInSeconds);
+                var sleepMilliseconds = ((absoluteExpiration - DateTime.UtcNow).Seconds + 1) * 1000; // sleep 1 second more than expiration time    
+                Thread.Sleep(sleepMilliseconds);
                 actual = _cache.GetCacheItem(key, regionName);
                 Assert.IsNull(actual);
             }
@@ -99,8 +99,8 @@ namespace MvcSupplantCaching.UnitTests
             if (testExpiration)
             {
                 // after item absolute expiration time has passed, verify item no longer in cache
-                var sleepTimeInSeconds = ((policy.AbsoluteExpiration - DateTime.UtcNow).Seconds + 1) * 1000; // sleep 1 second more than expiration time    
-                Thread.Sleep(sleepTimeInSeconds);
+                var sleepMilliseconds = ((policy.AbsoluteExpiration - DateTime.UtcNow).Seconds + 1) * 1000; // sleep 1 second more than expiration time    
+                Thread.Sleep(sleepMilliseconds);
                 actual = _cache.GetCacheItem(key, regionName);
                 Assert.IsNull(actual);
             }

@@ -136,16 +136,13 @@ namespace MvcSupplantCaching.UnitTests
 
         /// <summary>
         /// Adds keyBase0 through keyBase9 with values 0 to 9 and a default policy, which has no
-        /// expiration. The local list is filled but never read.
+        /// expiration.
         /// </summary>
         private void AddCacheItems(string keyBase)
         {
-            var items = new List<CacheItem>(10);
             for (int i = 0; i < 10; i++)
             {
-                var key = keyBase + i;
-                _cache.Set(key, i, new CacheItemPolicy());
-                items.Add(_cache.GetCacheItem(key));
+                _cache.Set(keyBase + i, i, new CacheItemPolicy());
             }
         }
         

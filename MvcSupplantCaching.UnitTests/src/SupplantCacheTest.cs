@@ -184,7 +184,7 @@ namespace MvcSupplantCaching.UnitTests
             Assert.IsTrue(_cache.Contains("aggregate2"));
 
             // first aggregate item should only contain test-key0 thru test-key9
-            var cacheItem = (SupplantCacheItemContainer)_cache["aggregate"];
+            var cacheItem = (SupplantCacheItemContainer)_cache[AggregateKey];
             Assert.IsTrue(!cacheItem.CacheItems.Equals(items));
 
             // second aggregate items contains everthing
